@@ -12,6 +12,9 @@ using HtmlAgilityPack;
 
 namespace AdsHelper
 {
+    public delegate void GetRecentAdsCompletedDelegate(object sender, GetRecentAdsCompletedEventArgs e);
+    public delegate void ReportErrorDelegate(object sender, Exception ex);
+
     internal class Core
     {
         public event GetRecentAdsCompletedDelegate GetRecentAdsCompleted;

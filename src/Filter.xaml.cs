@@ -8,6 +8,9 @@ using System.Windows.Data;
 
 namespace AdsHelper
 {    
+    public delegate void NewFilterCreatedDelegate(object sender, FilterStructure filter);
+    public delegate void FilterEditCompletedDelegate(object sender, FilterStructure filter);
+
     public partial class Filter : Window
     {
         public FilterStructure editableFilter;

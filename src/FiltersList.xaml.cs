@@ -14,6 +14,10 @@ using System.Xml.Serialization;
 
 namespace AdsHelper
 {
+    public delegate void FilterListChangedDelegate(object sender, FilterListChangedEventArgs e);
+    public delegate void FilterRemovedDelegate(object sender, FilterStructure filter);
+    public delegate void FilterListNewFilterCreatedDelegate(object sender, FilterStructure filter);
+
     public partial class FiltersList : Window
     {
         public event FilterListChangedDelegate FilterListChanged;
