@@ -4,6 +4,8 @@
  */
 using System.Windows;
 
+[assembly: log4net.Config.XmlConfigurator]
+
 namespace AdsHelper
 {
     /// <summary>

@@ -23,7 +23,7 @@ namespace AdsHelper
         public event FilterListChangedDelegate FilterListChanged;
         public event FilterRemovedDelegate FilterRemoved;
         public event FilterListNewFilterCreatedDelegate FilterListNewFilterCreated;
-        private static string filterFileName = System.IO.Path.GetTempPath() + @"Welvono\" + AdsHelper.Properties.Settings.Default.FilterFile;
+        internal static string filterFileName = System.IO.Path.GetTempPath() + @"Welvono\" + AdsHelper.Properties.Settings.Default.FilterFile;
         private Dictionary<int, FilterStructure> Filters { get; set; }
         public FiltersList(Dictionary<int, FilterStructure> filters)
         {
@@ -104,6 +104,7 @@ namespace AdsHelper
             
             try
             {
+                Directory.CreateDirectory(System.IO.Path.GetDirectoryName(filterFileName));
                 TextWriter w = new StreamWriter(filterFileName);
 
                 serializer.Serialize(w, filtersArray);

@@ -115,9 +115,9 @@ namespace AdsHelper
 
                 if (cbFilters.IsChecked == true)
                 {
-                    // The path is the application folder joined with the configured file name. A
-                    // missing file skips this part without any message.
-                    string path = AppDomain.CurrentDomain.BaseDirectory + Properties.Settings.Default.FilterFile;
+                    // The file FiltersList saves the filters to. A missing file skips this part
+                    // without any message.
+                    string path = FiltersList.filterFileName;
                     if (File.Exists(path))
                     {
                         var filtersStream = new StreamContent(new FileStream(path, FileMode.Open, FileAccess.Read));
