@@ -1260,7 +1260,7 @@ namespace AdsHelper
                                     ad.ShortText = aElements[3].InnerText + ", " + ad.ShortText;
                                     ad.ShortText = aElements[4].InnerText + ", " + ad.ShortText;
                                     ad.ShortText = aElements[5].InnerText + ", " + ad.ShortText;
-                                    ad.Price = aElements[5].InnerText;
+                                    ad.Price = aElements[6].InnerText;
 
                                     // Paveikslelio paieska
                                     if (filter.ShowImages)
