@@ -895,14 +895,14 @@ namespace AdsHelper
                             {
                                 ad.StateColor = "Red";
                             }
-                            HtmlNode aElement = newNode.SelectSingleNode("//div/h2/a");
+                            HtmlNode aElement = newNode.SelectSingleNode("descendant-or-self::div/h2/a");
                             if(aElement != null)
                             {
                                 ad.AdUrl = filter.Portal.BaseUrl + aElement.Attributes["href"].Value;
                                 ad.Title = aElement.InnerText;
                             }
 
-                            HtmlNodeCollection aElements = newNode.SelectNodes("//div/dl/dd");
+                            HtmlNodeCollection aElements = newNode.SelectNodes("descendant-or-self::div/dl/dd");
                             if (aElements != null && aElements.Count == 4)
                             {
                                 ad.Price = aElements[0].InnerText;
@@ -912,7 +912,7 @@ namespace AdsHelper
                             // Paveikslelio paieska
                             if (filter.ShowImages)
                             {
-                                aElement = newNode.SelectSingleNode("//a/img");
+                                aElement = newNode.SelectSingleNode(".//a/img");
                                 if (aElement != null)
                                     ad.ImageUrl = aElement.Attributes["src"].Value;
                             }
