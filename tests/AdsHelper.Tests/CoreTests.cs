@@ -28,16 +28,17 @@ namespace AdsHelper.Tests
 
         private static string Fixture(string name) => Path.Combine(AppContext.BaseDirectory, "Fixtures", name);
 
-        private static object Check(string portal, string url)
+        // Waits for the given round of checking and returns its ads, or the first error.
+        private static object Check(string portal, string url, int round = 1)
         {
             var core = new Core();
             var done = new ManualResetEventSlim();
             object result = null;
-            core.GetRecentAdsCompleted += (s, e) => { result ??= e.Ads; done.Set(); };
+            core.GetRecentAdsCompleted += (s, e) => { if (--round == 0) { result ??= e.Ads; done.Set(); } };
             core.ErrorOccured += (s, ex) => { result ??= ex; done.Set(); };
             var filter = new FilterStructure
             {
-                Title = "Test", Portal = new Portal(portal, portal, "LT"), AdsCheckPeriodD = 10, Url = url
+                Title = "Test", Portal = new Portal(portal, portal, "LT"), AdsCheckPeriodD = round == 1 ? 10 : 0.001m, Url = url
             };
             new Thread(() => core.StartChecking(filter)) { IsBackground = true }.Start();
             Assert.True(done.Wait(TimeSpan.FromSeconds(20)), "no answer from Core");
@@ -82,6 +83,12 @@ namespace AdsHelper.Tests
             var page = portal == "marktplaats.nl" ? "http://127.0.0.1:8766/patterns/page" : Fixture(portal + ".html");
             var ad = Assert.IsType<List<AdStructure>>(Check(portal, page))[^1];
             Assert.Equal((id, title, url, price), (ad.AdId, ad.Title, ad.AdUrl, ad.Price));
+        }
+
+        [Fact]
+        public void SecondCheckOfSamePageHasNoNewAds()
+        {
+            Assert.Empty(Assert.IsType<List<AdStructure>>(Check("generic", Fixture("generic.html"), 2)));
         }
 
         [Fact]
