@@ -10,6 +10,7 @@ namespace AdsHelper.Tests
     // The stand-in site serves the search patterns Core asks for; the settings point at it.
     public class CoreTests : IDisposable
     {
+        private const string SiteUrl = "http://127.0.0.1:8766";
         private static readonly string data = Path.Combine(Path.GetTempPath(), "adshelper-site-" + Guid.NewGuid());
         private readonly Microsoft.AspNetCore.Builder.WebApplication site;
 
@@ -20,8 +21,8 @@ namespace AdsHelper.Tests
                 "{\"list\":\"//ul/li\",\"url\":\"a/@href\",\"price\":\"span[@class='p']\"}");
             // WebQuery (marktplaats.nl) reads over HTTP only, so the site serves that page too.
             File.Copy(Fixture("marktplaats.nl.html"), Path.Combine(data, "patterns", "page.json"), true);
-            site = AdsHelperSite.Site.Start("http://127.0.0.1:8766", data);
-            AdsHelper.Properties.Settings.Default["SearchPatternsURL"] = "http://127.0.0.1:8766/patterns/{0}";
+            site = AdsHelperSite.Site.Start(SiteUrl, data);
+            AdsHelper.Properties.Settings.Default["SearchPatternsURL"] = SiteUrl + "/patterns/{0}";
         }
 
         public void Dispose() => site.StopAsync().Wait();
@@ -34,7 +35,8 @@ namespace AdsHelper.Tests
             var core = new Core();
             var done = new ManualResetEventSlim();
             object result = null;
-            core.GetRecentAdsCompleted += (s, e) => { if (--round == 0) { result ??= e.Ads; done.Set(); } };
+            int rounds = 0;
+            core.GetRecentAdsCompleted += (s, e) => { if (++rounds == round) { result ??= e.Ads; done.Set(); } };
             core.ErrorOccured += (s, ex) => { result ??= ex; done.Set(); };
             var filter = new FilterStructure
             {
@@ -80,7 +82,7 @@ namespace AdsHelper.Tests
         [InlineData("ebay-kleinanzeigen.de", "/s-anzeige/audi", "Audi A4", "http://www.ebay-kleinanzeigen.de/s-anzeige/audi/120", "1 500 €")]
         public void PortalParserReadsAd(string portal, string id, string title, string url, string price)
         {
-            var page = portal == "marktplaats.nl" ? "http://127.0.0.1:8766/patterns/page" : Fixture(portal + ".html");
+            var page = portal == "marktplaats.nl" ? SiteUrl + "/patterns/page" : Fixture(portal + ".html");
             var ad = Assert.IsType<List<AdStructure>>(Check(portal, page))[^1];
             Assert.Equal((id, title, url, price), (ad.AdId, ad.Title, ad.AdUrl, ad.Price));
         }
