@@ -537,7 +537,7 @@ namespace AdsHelper
                 //statistic string
                 using (HttpClient client = new HttpClient())
                 {
-                    StringBuilder sb = new StringBuilder("http://www.site.example/actions/set_statistic.php?");
+                    StringBuilder sb = new StringBuilder(Properties.Settings.Default.StatisticURL);
                     sb.Append("os=" + Environment.OSVersion.VersionString);
                     sb.Append("&version=" + Assembly.GetExecutingAssembly().GetName().Version.ToString());
                     sb.Append("&MAC=" + macAddresses);

@@ -153,5 +153,14 @@ namespace AdsHelper.Properties {
                 return ((string)(this["HowToURL"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8765/actions/set_statistic.php?")]
+        public string StatisticURL {
+            get {
+                return ((string)(this["StatisticURL"]));
+            }
+        }
     }
 }

@@ -4,6 +4,8 @@
  *   GET  /patterns/{code}  the search patterns JSON read from {data}/patterns/{code}.json ("null" when missing)
  *   GET  /version          the latest version text read from {data}/version.txt
  *   POST /report           stores each part of the multipart report in a new folder under {data}/reports
+ *   GET  /actions/set_statistic.php  appends the query string it received as one line to {data}/statistics.txt
+ *   GET  /howto            serves {data}/howto.html as text/html
  * Start: dotnet run --project stubs/AdsHelperSite -- [url] [data folder]
  */
 using System;
@@ -38,6 +40,12 @@ namespace AdsHelperSite
                         await file.CopyToAsync(target);
                 return Results.Ok();
             });
+            app.MapGet("/actions/set_statistic.php", (HttpRequest request) =>
+            {
+                File.AppendAllText(Path.Combine(dataFolder, "statistics.txt"), request.QueryString.Value.TrimStart('?') + Environment.NewLine);
+                return Results.Ok();
+            });
+            app.MapGet("/howto", () => Results.Text(File.ReadAllText(Path.Combine(dataFolder, "howto.html")), "text/html"));
 
             app.StartAsync().GetAwaiter().GetResult();
             return app;
