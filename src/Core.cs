@@ -181,6 +181,9 @@ namespace AdsHelper
             catch (Exception e)
             {
                 log.Error(e);
+                // A removed filter's thread is aborted, and that is no error to show.
+                if (!(e is ThreadAbortException))
+                    reportError(e);
             }
         }
 
@@ -192,7 +195,8 @@ namespace AdsHelper
                 {
                     lock(searchPatterns) 
                     {
-                        searchPatterns.Add(filter.Portal.Code, getSearchPatterns(filter.Portal.Code));
+                        if (!searchPatterns.ContainsKey(filter.Portal.Code))
+                            searchPatterns.Add(filter.Portal.Code, getSearchPatterns(filter.Portal.Code));
                     }
                 }
                 catch (Exception ex)
@@ -203,7 +207,9 @@ namespace AdsHelper
                 }
             }
 
-            SearchPattern sp = searchPatterns[filter.Portal.Code];
+            SearchPattern sp;
+            lock(searchPatterns)
+                sp = searchPatterns[filter.Portal.Code];
             HtmlWeb web = new HtmlWeb();
             string lastUrl = string.Empty;
 
@@ -628,7 +634,7 @@ namespace AdsHelper
             }
         }
 
-        private async void getMarktplaatsNL(FilterStructure filter)
+        private void getMarktplaatsNL(FilterStructure filter)
         {
             var web = new WebQuery();
             web.UserAgent = "Mozilla/5.0 (Windows NT 6.3) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/50.0.2661.94 Safari/537.36";
@@ -646,7 +652,7 @@ namespace AdsHelper
                     if (targetUrl != null && targetUrl.Attributes["value"] != null)
                     {
                         string target = targetUrl.Attributes["value"].Value;
-                        doc.LoadHtml(await web.Post(web.ResponseUri, new KeyValuePair<string, string>("target", target)));
+                        doc.LoadHtml(web.Post(web.ResponseUri, new KeyValuePair<string, string>("target", target)).GetAwaiter().GetResult());
                     } else {
                         log.Error(new Exception("Could not get cookie page around for MarktplaatsNL"));
                         return;
@@ -873,6 +879,7 @@ namespace AdsHelper
                 {
                     List<AdStructure> adList = new List<AdStructure>();
                     int index = 0;
+                    int skip = 0;
                     string tmp_lastId = string.Empty;
                     foreach (HtmlNode newNode in builder)
                     {
@@ -919,7 +926,15 @@ namespace AdsHelper
                             adList.Add(ad);
                             index += 1;
                             
-                            if (index == builder.Count)
+                            if (index + skip == builder.Count)
+                            {
+                                lastId = tmp_lastId;
+                            }
+                        }
+                        else
+                        {
+                            ++skip;
+                            if (index + skip == builder.Count)
                             {
                                 lastId = tmp_lastId;
                             }
@@ -1043,6 +1058,7 @@ namespace AdsHelper
                 {
                     List<AdStructure> adList = new List<AdStructure>();
                     int index = 0;
+                    int skip = 0;
                     String tmp_lastId = string.Empty;
                     foreach (HtmlNode newNode in builder)
                     {
@@ -1095,11 +1111,19 @@ namespace AdsHelper
                                     }
                                     adList.Add(ad);
                                     index += 1;
-                                    if (index == builder.Count)
+                                    if (index + skip == builder.Count)
                                     {
                                         lastId = tmp_lastId;
                                     }
                                 }
+                            }
+                        }
+                        else
+                        {
+                            ++skip;
+                            if (index + skip == builder.Count)
+                            {
+                                lastId = tmp_lastId;
                             }
                         }
                     }
@@ -1125,6 +1149,7 @@ namespace AdsHelper
                 {
                     List<AdStructure> adList = new List<AdStructure>();
                     int index = 0;
+                    int skip = 0;
                     String tmp_lastId = string.Empty;
                     foreach (HtmlNode newNode in builder)
                     {
@@ -1184,7 +1209,15 @@ namespace AdsHelper
                                     }
                                     adList.Add(ad);
                                     index += 1;
-                                    if (index == builder.Count)
+                                    if (index + skip == builder.Count)
+                                    {
+                                        lastId = tmp_lastId;
+                                    }
+                                }
+                                else
+                                {
+                                    ++skip;
+                                    if (index + skip == builder.Count)
                                     {
                                         lastId = tmp_lastId;
                                     }
@@ -1214,6 +1247,7 @@ namespace AdsHelper
                 {
                     List<AdStructure> adList = new List<AdStructure>();
                     int index = 0;
+                    int skip = 0;
                     String tmp_lastId = string.Empty;
                     foreach (HtmlNode newNode in builder)
                     {
@@ -1271,7 +1305,15 @@ namespace AdsHelper
                                     }
                                     adList.Add(ad);
                                     index += 1;
-                                    if (index == builder.Count)
+                                    if (index + skip == builder.Count)
+                                    {
+                                        lastId = tmp_lastId;
+                                    }
+                                }
+                                else
+                                {
+                                    ++skip;
+                                    if (index + skip == builder.Count)
                                     {
                                         lastId = tmp_lastId;
                                     }
@@ -1610,8 +1652,8 @@ namespace AdsHelper
                             if (filter.ShowImages)
                             {
                                 aElement = newNode.SelectSingleNode(".//div[@class='newListImage newListFillContanier']");
-                                if (aElement != null)
-                                    ad.ImageUrl = aElement.Attributes["style"].Value;
+                                if (aElement != null && aElement.Attributes["style"] != null)
+                                    ad.ImageUrl = Regex.Match(aElement.Attributes["style"].Value, @"url\(['""]?(?<url>[^'"")]+)").Groups["url"].Value;
                             }
                             adList.Add(ad);
                             index += 1;
@@ -2460,7 +2502,7 @@ namespace AdsHelper
                 List<AdStructure> adList = new List<AdStructure>();
                 int index = 0;
                 string tmp_lastId = string.Empty;
-                foreach (HtmlNode newNode in builder)
+                foreach (HtmlNode newNode in builder ?? Enumerable.Empty<HtmlNode>())
                 {
                     if (newNode.Attributes["id"] != null && newNode.Attributes["id"].Value != null)
                     {

@@ -62,11 +62,7 @@ namespace AdsHelper
         
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-            FilterStructure filter = null;
-            if (editableFilter == null)
-                filter = new FilterStructure();
-            else
-                filter = editableFilter;
+            FilterStructure filter = new FilterStructure();
 
             filter.ShowImages = cbShowImages.IsChecked == true;
 
@@ -94,12 +90,12 @@ namespace AdsHelper
                 return;
             }
 
-            if (!Regex.IsMatch(url, @"(http://)?w{0,3}\.?" + filter.Portal.Url, RegexOptions.IgnoreCase))
+            if (!Regex.IsMatch(url, @"^(https?://)?([\w-]+\.)*" + Regex.Escape(filter.Portal.Url) + @"($|[/?])", RegexOptions.IgnoreCase))
             {
                 //check autoplius
                 if (filter.Portal.Url == "autoplius.lt" || filter.Portal.Url == "auto.plius.lt")
                 {
-                    if (!Regex.IsMatch(url, @"(http://)?w{0,3}\.?auto.?plius.lt", RegexOptions.IgnoreCase))
+                    if (!Regex.IsMatch(url, @"^(https?://)?([\w-]+\.)*auto\.?plius\.lt($|[/?])", RegexOptions.IgnoreCase))
                     {
                         System.Windows.MessageBox.Show("Leidžiamas tik " + filter.Portal.Url + " puslapis", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
                         return;
@@ -124,7 +120,14 @@ namespace AdsHelper
 
             if (editableFilter != null)
             {
-                filter.Id = editableFilter.Id;
+                // The checking thread reads the edited object, so the checked values go into it
+                // only now.
+                editableFilter.ShowImages = filter.ShowImages;
+                editableFilter.AdsCheckPeriodD = filter.AdsCheckPeriodD;
+                editableFilter.Portal = filter.Portal;
+                editableFilter.Url = filter.Url;
+                editableFilter.Title = filter.Title;
+                filter = editableFilter;
                 if (FilterEditCompleted != null)
                     FilterEditCompleted(this, filter);
             }

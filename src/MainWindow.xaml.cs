@@ -155,10 +155,10 @@ namespace AdsHelper
             //REGISTRY
             try
             {
-                // A Run-style key under HKCU is opened for writing. The executable path is stored
-                // under AppName only when StartOnWindows is set and no value exists yet, so an
-                // existing entry is left untouched.
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Properties.Settings.Default.RegKeyStartOnWindows, true))
+                // A Run-style key under HKCU is opened for writing, or created if it is missing. The
+                // executable path is stored under AppName only when StartOnWindows is set and no
+                // value exists yet, so an existing entry is left untouched.
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Properties.Settings.Default.RegKeyStartOnWindows))
                 {
                     if (Properties.Settings.Default.StartOnWindows)
                     {

@@ -7,9 +7,14 @@ namespace AdsHelper
     [XmlInclude(typeof(Portal))]
     public class PortalCollection
     {
+        [XmlIgnore]
+        public List<Portal> portals;
+
+        // The serializer sets an array through its setter, so a loaded list replaces the defaults
+        // that the constructor fills in instead of being appended to them.
         [XmlArray("PortalsArray")]
         [XmlArrayItem("PotalObject")]
-        public List<Portal> portals;
+        public Portal[] PortalsArray { get { return portals.ToArray(); } set { portals = new List<Portal>(value); } }
         public PortalCollection()
         {
             portals = new List<Portal>();

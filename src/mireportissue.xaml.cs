@@ -104,7 +104,8 @@ namespace AdsHelper
                 {
                     // The capture is saved as JPEG to the temp path first and then streamed from
                     // disk as a file part.
-                    ScreenCapture.CaptureDesktop().Save(tempImagePath, ImageFormat.Jpeg);
+                    using (var capture = ScreenCapture.CaptureDesktop())
+                        capture.Save(tempImagePath, ImageFormat.Jpeg);
                     if (File.Exists(tempImagePath))
                     {
                         var fileStream = new StreamContent(new FileStream(tempImagePath, FileMode.Open, FileAccess.Read));
@@ -128,9 +129,9 @@ namespace AdsHelper
 
                 if (cbLog.IsChecked == true)
                 {
-                    // The log is copied to a temporary file, and the copy is what gets attached,
-                    // under its temporary name.
-                    File.Copy(Path.GetTempPath() + @"Pirikupas\" + @"log-file.txt", tempLogPath);
+                    // The log is copied to a temporary file, replacing one left by an earlier run, and
+                    // the copy is what gets attached, under its temporary name.
+                    File.Copy(Path.GetTempPath() + @"Pirikupas\" + @"log-file.txt", tempLogPath, true);
                     if (File.Exists(tempLogPath))
                     {
                         var logStream = new StreamContent(new FileStream(tempLogPath, FileMode.Open, FileAccess.Read));

@@ -87,10 +87,28 @@ namespace AdsHelper.Tests
             Assert.Equal((id, title, url, price), (ad.AdId, ad.Title, ad.AdUrl, ad.Price));
         }
 
-        [Fact]
-        public void SecondCheckOfSamePageHasNoNewAds()
+        // The fixtures of the portals below also hold a header, banner or paging node that isn't an ad.
+        [Theory]
+        [InlineData("generic")]
+        [InlineData("auto24.lv")]
+        [InlineData("sauto.cz")]
+        [InlineData("ss.lv")]
+        [InlineData("auto.lv")]
+        public void SecondCheckOfSamePageHasNoNewAds(string portal)
         {
-            Assert.Empty(Assert.IsType<List<AdStructure>>(Check("generic", Fixture("generic.html"), 2)));
+            Assert.Empty(Assert.IsType<List<AdStructure>>(Check(portal, Fixture(portal + ".html"), 2)));
+        }
+
+        [Fact]
+        public void PageWithoutAdsIsCheckedAgain()
+        {
+            Assert.Empty(Assert.IsType<List<AdStructure>>(Check("skelbiu.lt", Fixture("empty.html"), 2)));
+        }
+
+        [Fact]
+        public void PageThatCannotBeLoadedRaisesError()
+        {
+            Assert.IsType<FileNotFoundException>(Check("skelbiu.lt", Fixture("missing.html")));
         }
 
         [Fact]
