@@ -615,7 +615,7 @@ namespace AdsHelper
                         {
                             aElement = newNode.SelectSingleNode(".//span[@class='item_imagePic']/span");
                             if (aElement != null && aElement.Attributes["data-imgsrc"] != null)
-                                ad.ImageUrl = "http://" + aElement.Attributes["data-imgsrc"].Value.ToString().Replace("//","");
+                                ad.ImageUrl = "http://" + aElement.Attributes["data-imgsrc"].Value.Replace("//","");
                         }
 
 

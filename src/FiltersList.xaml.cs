@@ -47,9 +47,9 @@ namespace AdsHelper
             using (StreamReader sr = new StreamReader(filterFileName))
             using (XmlReader xr = XmlReader.Create(sr, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }))
             {
-                XmlSerializer serilizer = new XmlSerializer(typeof(List<FilterStructure>));
+                XmlSerializer serializer = new XmlSerializer(typeof(List<FilterStructure>));
 
-                List<FilterStructure> filtersArray = (List<FilterStructure>)serilizer.Deserialize(xr);
+                List<FilterStructure> filtersArray = (List<FilterStructure>)serializer.Deserialize(xr);
 
                 foreach (FilterStructure filter in filtersArray)
                     list.Add(filter.Id, filter);

@@ -15,8 +15,8 @@ namespace AdsHelper
         {
             InitializeComponent();
 
-            lblVersion.Content = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            lblTitle.Content = System.Reflection.Assembly.GetExecutingAssembly().GetName().Name;
+            lblVersion.Content = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            lblTitle.Content = Assembly.GetExecutingAssembly().GetName().Name;
         }
 
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)

@@ -77,8 +77,8 @@ namespace AdsHelper
 
 
         /// <summary>
-        /// Tray icon taken from the resources. Window_Closing uses it for the still-running
-        /// balloon.
+        /// Tray icon taken from the resources. ShowCustomBalloon shows the new-ads balloon on it,
+        /// and Window_Closing the still-running balloon.
         /// </summary>
         private TaskbarIcon tb;
         /// <summary>
@@ -218,22 +218,19 @@ namespace AdsHelper
         {
             try
             {
-                using (HttpClient httpClient = new HttpClient())
+                string ver = new WebQuery().Get(Properties.Settings.Default.LatestVersionURL);
+                Version currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
+                // A malformed or empty response makes new Version throw, and the catch below
+                // only logs it.
+                Version latestVersion = new Version(ver);
+                if (currentVersion < latestVersion)
                 {
-                    string ver = new WebQuery().Get(Properties.Settings.Default.LatestVersionURL);
-                    Version newerVersion = Assembly.GetExecutingAssembly().GetName().Version;
-                    // A malformed or empty response makes new Version throw, and the catch below
-                    // only logs it.
-                    Version latestVersion = new Version(ver);
-                    if (newerVersion < latestVersion)
+                    // Visibility is changed through the dispatcher because this code runs on
+                    // the statistic thread.
+                    Dispatcher.Invoke(() =>
                     {
-                        // Visibility is changed through the dispatcher because this code runs on
-                        // the statistic thread.
-                        Dispatcher.Invoke(() =>
-                        {
-                            NewVersionAnnouncement.Visibility = Visibility.Visible;
-                        });
-                    }
+                        NewVersionAnnouncement.Visibility = Visibility.Visible;
+                    });
                 }
             }
             catch (Exception ex)
@@ -267,22 +264,21 @@ namespace AdsHelper
                 // filter.
                 int count = e.Ads.Count;
                 string filter = e.Ads[0].FilterTitle;
-                List<AdStructure> o = grdSkelbiu.ItemsSource as List<AdStructure>;
-                if (o != null)
+                List<AdStructure> shownAds = grdSkelbiu.ItemsSource as List<AdStructure>;
+                if (shownAds != null)
                 {
-                    e.Ads.AddRange(o);
+                    e.Ads.AddRange(shownAds);
                 }
-                int temp = e.Ads.Count;
-                if (temp > Properties.Settings.Default.AdsInGrid)
+                if (e.Ads.Count > Properties.Settings.Default.AdsInGrid)
                 {
                     // For example, with AdsInGrid 100, 5 new ads and 98 old ones the list holds
                     // 103. over is 3, so RemoveRange(100, 3) drops the three oldest rows.
-                    int over = temp - Properties.Settings.Default.AdsInGrid;
+                    int over = e.Ads.Count - Properties.Settings.Default.AdsInGrid;
                     e.Ads.RemoveRange(Properties.Settings.Default.AdsInGrid, over);
                 }
                 // The event's list object itself becomes the grid source, so later batches and the
                 // clear or mark commands all change this same list.
-                grdSkelbiu.ItemsSource = (((e.Ads)));
+                grdSkelbiu.ItemsSource = e.Ads;
                 grdSkelbiu.Items.Refresh();
                 tabAllAds.Header = string.Format(@"Visi ({0})", e.Ads.Count);
                 if (Properties.Settings.Default.ShowPopup)
@@ -303,7 +299,6 @@ namespace AdsHelper
             balloon.BalloonText = "Skelbimai";
             balloon.MyTextBlock.Text = msg;
             //show it as a balloon with slide animation and a timeout of 4000 ms:
-            TaskbarIcon tb = (TaskbarIcon)System.Windows.Application.Current.Resources["MyNotifyIcon"];
             tb.ShowCustomBalloon(balloon, PopupAnimation.Slide, 4000);
             if (Properties.Settings.Default.Playsound)
             {
@@ -320,15 +315,15 @@ namespace AdsHelper
             try
             {
                 Uri uri = ((Hyperlink)e.OriginalSource).NavigateUri;
-                using (var Process = new Process())
+                using (var process = new Process())
                 {
-                    Process.StartInfo = new ProcessStartInfo
+                    process.StartInfo = new ProcessStartInfo
                     {
                         FileName = uri.ToString(),
                         UseShellExecute = true,
                         ErrorDialog = true
                     };
-                    Process.Start();
+                    process.Start();
                 }
             }
             catch (Exception ex)
@@ -361,7 +356,7 @@ namespace AdsHelper
         {
             // A new dialog is created each time, but it always gets the same Filters dictionary.
             // Its events keep the threads dictionary in step with the filters.
-            FiltersList fl = new FiltersList(Filters) { };
+            FiltersList fl = new FiltersList(Filters);
             fl.FilterRemoved += fl_FilterRemoved;
             fl.FilterListNewFilterCreated += filtersList_FilterListNewFilterCreated;
             fl.ShowDialog();
@@ -381,15 +376,15 @@ namespace AdsHelper
 
         private void MenuItemHowTo_Click(object sender, RoutedEventArgs e)
         {
-            using (var Process = new Process())
+            using (var process = new Process())
             {
-                Process.StartInfo = new ProcessStartInfo
+                process.StartInfo = new ProcessStartInfo
                 {
                     FileName = Properties.Settings.Default.HowToURL,
                     UseShellExecute = true,
                     ErrorDialog = true
                 };
-                Process.Start();
+                process.Start();
             }
         }
 
@@ -480,21 +475,21 @@ namespace AdsHelper
             {
                 parentObject = VisualTreeHelper.GetParent(parentObject);
             }
-            DataGridRow k = (parentObject as DataGridRow);
-            if (k.Item is AdStructure)
+            DataGridRow row = (parentObject as DataGridRow);
+            if (row.Item is AdStructure)
             {
                 // The assignment stores the checkbox state in IsFavorite and the if then tests the
                 // stored value. A checked box turns the row Yellow and adds it to the favourites
                 // grid, and an unchecked box turns it White and removes it.
-                if ((k.Item as AdStructure).IsFavorite = checkbox.IsChecked == true)
+                if ((row.Item as AdStructure).IsFavorite = checkbox.IsChecked == true)
                 {
-                    (k.Item as AdStructure).StateColor = "Yellow";
-                    grdSkelbiuFavorit.Items.Add(k.Item as AdStructure);
+                    (row.Item as AdStructure).StateColor = "Yellow";
+                    grdSkelbiuFavorit.Items.Add(row.Item as AdStructure);
                 }
                 else
                 {
-                    (k.Item as AdStructure).StateColor = "White";
-                    grdSkelbiuFavorit.Items.Remove(k.Item as AdStructure);
+                    (row.Item as AdStructure).StateColor = "White";
+                    grdSkelbiuFavorit.Items.Remove(row.Item as AdStructure);
                 }
                 grdSkelbiu.Items.Refresh();
             }
@@ -518,13 +513,12 @@ namespace AdsHelper
                 {
                     if (nic.OperationalStatus == OperationalStatus.Up)
                     {
-                        nic.GetPhysicalAddress();
                         macAddresses = nic.GetPhysicalAddress().ToString();
-                        foreach (var pools in nic.GetIPProperties().UnicastAddresses)
+                        foreach (var unicast in nic.GetIPProperties().UnicastAddresses)
                         {
-                            if (pools.Address.AddressFamily == AddressFamily.InterNetwork)
+                            if (unicast.Address.AddressFamily == AddressFamily.InterNetwork)
                             {
-                                ip = pools.Address.ToString();
+                                ip = unicast.Address.ToString();
                                 break;
                             }
                         }

@@ -35,7 +35,7 @@ namespace AdsHelper
         
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return (IEnumerator)Patterns.GetEnumerator();
+            return Patterns.GetEnumerator();
         }
     }
 }

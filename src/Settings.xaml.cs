@@ -26,12 +26,11 @@ namespace AdsHelper
         {
             // The checkbox values are copied into the settings object before the count is
             // validated. If validation fails they stay changed in memory, but Save is not called.
-            Properties.Settings.Default.Playsound = (cbPlaySound.IsChecked == true ? true : false);
-            Properties.Settings.Default.ShowPopup = (cbShowPopup.IsChecked == true ? true : false);
-            Properties.Settings.Default.StartOnWindows = (cbStartOnWindows.IsChecked == true ? true : false);
-            var txt = txtAdsInGrid.Text;
+            Properties.Settings.Default.Playsound = cbPlaySound.IsChecked == true;
+            Properties.Settings.Default.ShowPopup = cbShowPopup.IsChecked == true;
+            Properties.Settings.Default.StartOnWindows = cbStartOnWindows.IsChecked == true;
             int value = 0;
-            if (!int.TryParse(txt, out value))
+            if (!int.TryParse(txtAdsInGrid.Text, out value))
             {
                 MessageBox.Show("Skelbimai lange turi būti teigiamas skaičius");
                 return;
