@@ -311,21 +311,21 @@ namespace AdsHelper
             {
                 HtmlDocument doc = web.Load(filter.Url);
 
-                var builder = doc.DocumentNode.SelectNodes("//ul[@id='srchrslt-adtable']/li/article");
-                if (builder != null)
+                var adNodes = doc.DocumentNode.SelectNodes("//ul[@id='srchrslt-adtable']/li/article");
+                if (adNodes != null)
                 {
                     List<AdStructure> adList = new List<AdStructure>();
                     int index = 0;
                     int skip = 0;
                     string tmp_lastId = string.Empty;
-                    foreach (HtmlNode newNode in builder)
+                    foreach (HtmlNode newNode in adNodes)
                     {
 
                         HtmlNode aElement = newNode.SelectSingleNode("section/h2/a");
                         if (aElement == null)
                         {
                             ++skip;
-                            if (index + skip == builder.Count)
+                            if (index + skip == adNodes.Count)
                             {
                                 lastId = tmp_lastId;
                             }
@@ -338,7 +338,7 @@ namespace AdsHelper
                         if(pos <= 0)
                         {
                             ++skip;
-                            if (index + skip == builder.Count)
+                            if (index + skip == adNodes.Count)
                             {
                                 lastId = tmp_lastId;
                             }
@@ -409,7 +409,7 @@ namespace AdsHelper
 
                         adList.Add(ad);
                         index += 1;
-                        if (index + skip == builder.Count)
+                        if (index + skip == adNodes.Count)
                         {
                             lastId = tmp_lastId;
                         }
@@ -430,21 +430,21 @@ namespace AdsHelper
             {
                 HtmlDocument doc = web.Load(filter.Url);
 
-                var builder = doc.DocumentNode.SelectNodes("//li[@class='s-item']");
-                if (builder != null)
+                var adNodes = doc.DocumentNode.SelectNodes("//li[@class='s-item']");
+                if (adNodes != null)
                 {
                     List<AdStructure> adList = new List<AdStructure>();
                     int index = 0;
                     int skip = 0;
                     string tmp_lastId = string.Empty;
-                    foreach (HtmlNode newNode in builder)
+                    foreach (HtmlNode newNode in adNodes)
                     {
 
                         HtmlNode aElement = newNode.SelectSingleNode(".//a[contains(@class,'s-item__link')]");
                         if (aElement == null || aElement.Attributes["href"] == null)
                         {
                             ++skip;
-                            if (index + skip == builder.Count)
+                            if (index + skip == adNodes.Count)
                             {
                                 lastId = tmp_lastId;
                             }
@@ -457,7 +457,7 @@ namespace AdsHelper
                         if (pos <= 0)
                         {
                             ++skip;
-                            if (index + skip == builder.Count)
+                            if (index + skip == adNodes.Count)
                             {
                                 lastId = tmp_lastId;
                             }
@@ -516,7 +516,7 @@ namespace AdsHelper
 
                         adList.Add(ad);
                         index += 1;
-                        if (index + skip == builder.Count)
+                        if (index + skip == adNodes.Count)
                         {
                             lastId = tmp_lastId;
                         }
@@ -539,13 +539,13 @@ namespace AdsHelper
             {
                 doc = web.Load(filter.Url);
 
-                var builder = doc.DocumentNode.SelectNodes("//section[@class='tabsContent block-white dontSwitch']/ul/li/a[@class='list_item clearfix trackable']");
-                if (builder != null)
+                var adNodes = doc.DocumentNode.SelectNodes("//section[@class='tabsContent block-white dontSwitch']/ul/li/a[@class='list_item clearfix trackable']");
+                if (adNodes != null)
                 {
                     List<AdStructure> adList = new List<AdStructure>();
                     int index = 0;
                     String tmp_lastId = string.Empty;
-                    foreach (HtmlNode newNode in builder)
+                    foreach (HtmlNode newNode in adNodes)
                     {
                         HtmlNode aElement = newNode;
                         string temp = aElement.Attributes["href"].Value;
@@ -621,7 +621,7 @@ namespace AdsHelper
 
                         adList.Add(ad);
                         index += 1;
-                        if (index == builder.Count)
+                        if (index == adNodes.Count)
                         {
                             lastId = tmp_lastId;
                         }
@@ -658,8 +658,8 @@ namespace AdsHelper
                         return;
                     }
                 }
-                var builder = doc.DocumentNode.SelectNodes("//article");
-                if (builder == null)
+                var adNodes = doc.DocumentNode.SelectNodes("//article");
+                if (adNodes == null)
                 {
                     ErrorOccured?.Invoke(this, new Exception("Nepavyko surasti skelbimų sarašo [" + filter.Portal.DisplayName + "]. Praneškite apie klaidą"));
                     break;
@@ -668,12 +668,12 @@ namespace AdsHelper
                 int index = 0;
                 int skip = 0;
                 string tmp_lastId = string.Empty;
-                foreach (HtmlNode newNode in builder)
+                foreach (HtmlNode newNode in adNodes)
                 {
                     if (newNode.Attributes["data-item-id"] == null || newNode.Attributes["data-item-id"].Value == null)
                     {
                         ++skip;
-                        if (index + skip == builder.Count)
+                        if (index + skip == adNodes.Count)
                         {
                             lastId = tmp_lastId;
                         }
@@ -683,7 +683,7 @@ namespace AdsHelper
                     if (aElement != null && aElement.InnerText == "Topadvertentie")
                     {
                         ++skip;
-                        if (index + skip == builder.Count)
+                        if (index + skip == adNodes.Count)
                         {
                             lastId = tmp_lastId;
                         }
@@ -760,7 +760,7 @@ namespace AdsHelper
 
                     adList.Add(ad);
                     index += 1;
-                    if (index + skip == builder.Count)
+                    if (index + skip == adNodes.Count)
                     {
                         lastId = tmp_lastId;
                     }
@@ -781,20 +781,20 @@ namespace AdsHelper
             {
                 doc = web.Load(filter.Url);
 
-                var builder = doc.DocumentNode.SelectNodes("//span[@class='vypis']/table/tr");
-                if (builder != null)
+                var adNodes = doc.DocumentNode.SelectNodes("//span[@class='vypis']/table/tr");
+                if (adNodes != null)
                 {
                     List<AdStructure> adList = new List<AdStructure>();
                     int index = 0;
                     int skip = 0;
                     string tmp_lastId = string.Empty;
-                    foreach (HtmlNode newNode in builder)
+                    foreach (HtmlNode newNode in adNodes)
                     {
                         HtmlNode aElement = newNode.SelectSingleNode("td/span[@class='nadpis']/a");
                         if(aElement == null)
                         {
                             ++skip;
-                            if (index + skip == builder.Count)
+                            if (index + skip == adNodes.Count)
                             {
                                 lastId = tmp_lastId;
                             }
@@ -806,7 +806,7 @@ namespace AdsHelper
                         if (pos <= 0)
                         {
                             ++skip;
-                            if (index + skip == builder.Count)
+                            if (index + skip == adNodes.Count)
                             {
                                 lastId = tmp_lastId;
                             }
@@ -852,7 +852,7 @@ namespace AdsHelper
                         }
                         adList.Add(ad);
                         index += 1;
-                        if (index + skip == builder.Count)
+                        if (index + skip == adNodes.Count)
                         {
                             lastId = tmp_lastId;
                         }
@@ -874,14 +874,14 @@ namespace AdsHelper
             {
                 doc = web.Load(filter.Url);
 
-                var builder = doc.DocumentNode.SelectNodes("//div[@id='changingResults']/div");
-                if (builder != null)
+                var adNodes = doc.DocumentNode.SelectNodes("//div[@id='changingResults']/div");
+                if (adNodes != null)
                 {
                     List<AdStructure> adList = new List<AdStructure>();
                     int index = 0;
                     int skip = 0;
                     string tmp_lastId = string.Empty;
-                    foreach (HtmlNode newNode in builder)
+                    foreach (HtmlNode newNode in adNodes)
                     {
                         if (newNode.Attributes["id"] != null && newNode.Attributes["id"].Value != null)
                         {
@@ -926,7 +926,7 @@ namespace AdsHelper
                             adList.Add(ad);
                             index += 1;
                             
-                            if (index + skip == builder.Count)
+                            if (index + skip == adNodes.Count)
                             {
                                 lastId = tmp_lastId;
                             }
@@ -934,7 +934,7 @@ namespace AdsHelper
                         else
                         {
                             ++skip;
-                            if (index + skip == builder.Count)
+                            if (index + skip == adNodes.Count)
                             {
                                 lastId = tmp_lastId;
                             }
@@ -957,15 +957,15 @@ namespace AdsHelper
             {
                 doc = web.Load(filter.Url);
 
-                var builder = doc.DocumentNode.SelectNodes("//tr");
-                if (builder != null)
+                var adNodes = doc.DocumentNode.SelectNodes("//tr");
+                if (adNodes != null)
                 {
                     List<AdStructure> adList = new List<AdStructure>();
                     int index = 0;
                     string tmp_lastId = string.Empty;
-                    for (int i = 0; i < builder.Count; ++i)
+                    for (int i = 0; i < adNodes.Count; ++i)
                     {
-                        HtmlNode newNode = builder[i];
+                        HtmlNode newNode = adNodes[i];
                         HtmlNode aElement = newNode.SelectSingleNode("td[@class='ch']/input");
                         if (aElement != null && aElement.Attributes["value"] != null && aElement.Attributes["value"].Value != null)
                         {
@@ -1007,13 +1007,13 @@ namespace AdsHelper
                             }
 
                             ++i;
-                            if (i >= builder.Count)
+                            if (i >= adNodes.Count)
                             {
                                 lastId = tmp_lastId;
                                 break;
                             }
 
-                            newNode = builder[i];
+                            newNode = adNodes[i];
 
                             aElement = newNode.SelectSingleNode("td[@class='ce']/div");
                             if(aElement != null)
@@ -1030,7 +1030,7 @@ namespace AdsHelper
 
                             ++index;
                             adList.Add(ad);
-                            if (i >= builder.Count - 1)
+                            if (i >= adNodes.Count - 1)
                             {
                                 lastId = tmp_lastId;
                             }
@@ -1053,14 +1053,14 @@ namespace AdsHelper
             {
                 doc = web.Load(filter.Url);
 
-                var builder = doc.DocumentNode.SelectNodes("//table[@id='usedVehiclesSearchResult']/tr");
-                if (builder != null)
+                var adNodes = doc.DocumentNode.SelectNodes("//table[@id='usedVehiclesSearchResult']/tr");
+                if (adNodes != null)
                 {
                     List<AdStructure> adList = new List<AdStructure>();
                     int index = 0;
                     int skip = 0;
                     String tmp_lastId = string.Empty;
-                    foreach (HtmlNode newNode in builder)
+                    foreach (HtmlNode newNode in adNodes)
                     {
                         HtmlNodeCollection aElements = newNode.SelectNodes("td");
                         if (aElements != null && aElements.Count >= 8)
@@ -1111,7 +1111,7 @@ namespace AdsHelper
                                     }
                                     adList.Add(ad);
                                     index += 1;
-                                    if (index + skip == builder.Count)
+                                    if (index + skip == adNodes.Count)
                                     {
                                         lastId = tmp_lastId;
                                     }
@@ -1121,7 +1121,7 @@ namespace AdsHelper
                         else
                         {
                             ++skip;
-                            if (index + skip == builder.Count)
+                            if (index + skip == adNodes.Count)
                             {
                                 lastId = tmp_lastId;
                             }
@@ -1144,14 +1144,14 @@ namespace AdsHelper
             {
                 doc = web.Load(filter.Url);
 
-                var builder = doc.DocumentNode.SelectNodes("//tr[contains(@id,'tr_')]");
-                if (builder != null)
+                var adNodes = doc.DocumentNode.SelectNodes("//tr[contains(@id,'tr_')]");
+                if (adNodes != null)
                 {
                     List<AdStructure> adList = new List<AdStructure>();
                     int index = 0;
                     int skip = 0;
                     String tmp_lastId = string.Empty;
-                    foreach (HtmlNode newNode in builder)
+                    foreach (HtmlNode newNode in adNodes)
                     {
                         if (newNode.Id != null)
                         {
@@ -1209,7 +1209,7 @@ namespace AdsHelper
                                     }
                                     adList.Add(ad);
                                     index += 1;
-                                    if (index + skip == builder.Count)
+                                    if (index + skip == adNodes.Count)
                                     {
                                         lastId = tmp_lastId;
                                     }
@@ -1217,7 +1217,7 @@ namespace AdsHelper
                                 else
                                 {
                                     ++skip;
-                                    if (index + skip == builder.Count)
+                                    if (index + skip == adNodes.Count)
                                     {
                                         lastId = tmp_lastId;
                                     }
@@ -1242,14 +1242,14 @@ namespace AdsHelper
             {
                 doc = web.Load(filter.Url);
 
-                var builder = doc.DocumentNode.SelectNodes("//tr[contains(@id,'tr_')]");
-                if (builder != null)
+                var adNodes = doc.DocumentNode.SelectNodes("//tr[contains(@id,'tr_')]");
+                if (adNodes != null)
                 {
                     List<AdStructure> adList = new List<AdStructure>();
                     int index = 0;
                     int skip = 0;
                     String tmp_lastId = string.Empty;
-                    foreach (HtmlNode newNode in builder)
+                    foreach (HtmlNode newNode in adNodes)
                     {
                         if (newNode.Id != null)
                         {
@@ -1305,7 +1305,7 @@ namespace AdsHelper
                                     }
                                     adList.Add(ad);
                                     index += 1;
-                                    if (index + skip == builder.Count)
+                                    if (index + skip == adNodes.Count)
                                     {
                                         lastId = tmp_lastId;
                                     }
@@ -1313,7 +1313,7 @@ namespace AdsHelper
                                 else
                                 {
                                     ++skip;
-                                    if (index + skip == builder.Count)
+                                    if (index + skip == adNodes.Count)
                                     {
                                         lastId = tmp_lastId;
                                     }
@@ -1346,14 +1346,14 @@ namespace AdsHelper
             {
                 doc = web.Load(filter.Url);
 
-                var builder = doc.DocumentNode.SelectNodes("//div[contains(@class, 'resultitem')]/a");
-                if (builder != null)
+                var adNodes = doc.DocumentNode.SelectNodes("//div[contains(@class, 'resultitem')]/a");
+                if (adNodes != null)
                 {
                     List<AdStructure> adList = new List<AdStructure>();
                     int index = 0;
                     int skip = 0;
                     String tmp_lastId = string.Empty;
-                    foreach (var newNode in builder)
+                    foreach (var newNode in adNodes)
                     {
                         string tmp = newNode.Attributes["href"].Value;
                         AdStructure ad;
@@ -1365,7 +1365,7 @@ namespace AdsHelper
                         else
                         {
                             ++skip;
-                            if (index + skip == builder.Count)
+                            if (index + skip == adNodes.Count)
                             {
                                 lastId = tmp_lastId;
                             }
@@ -1450,7 +1450,7 @@ namespace AdsHelper
                         }
                         adList.Add(ad);
                         index += 1;
-                        if (index + skip == builder.Count)
+                        if (index + skip == adNodes.Count)
                         {
                             lastId = tmp_lastId;
                         }
@@ -1472,13 +1472,13 @@ namespace AdsHelper
             {
                 doc = web.Load(filter.Url);
 
-                var builder = doc.DocumentNode.SelectNodes("//div[@class='adContainer ']/a");
-                if (builder != null)
+                var adNodes = doc.DocumentNode.SelectNodes("//div[@class='adContainer ']/a");
+                if (adNodes != null)
                 {
                     List<AdStructure> adList = new List<AdStructure>();
                     int index = 0;
                     String tmp_lastId = string.Empty;
-                    foreach (HtmlNode newNode in builder)
+                    foreach (HtmlNode newNode in adNodes)
                     {
                         AdStructure ad;
                         string tmp = newNode.Attributes["href"].Value;
@@ -1550,7 +1550,7 @@ namespace AdsHelper
                         }
                         adList.Add(ad);
                         index += 1;
-                        if (index == builder.Count)
+                        if (index == adNodes.Count)
                         {
                             lastId = tmp_lastId;
                         }
@@ -1572,13 +1572,13 @@ namespace AdsHelper
             {
                 doc = web.Load(filter.Url);
 
-                var builder = doc.DocumentNode.SelectNodes("//div[@class='articleListItem']/div/a");
-                if (builder != null)
+                var adNodes = doc.DocumentNode.SelectNodes("//div[@class='articleListItem']/div/a");
+                if (adNodes != null)
                 {
                     List<AdStructure> adList = new List<AdStructure>();
                     int index = 0;
                     String tmp_lastId = string.Empty;
-                    foreach (HtmlNode newNode in builder)
+                    foreach (HtmlNode newNode in adNodes)
                     {
                         AdStructure ad;
                         string tmp = newNode.Attributes["href"].Value;
@@ -1657,7 +1657,7 @@ namespace AdsHelper
                             }
                             adList.Add(ad);
                             index += 1;
-                            if (index == builder.Count)
+                            if (index == adNodes.Count)
                             {
                                 lastId = tmp_lastId;
                             }
@@ -1679,19 +1679,19 @@ namespace AdsHelper
             {
                 doc = web.Load(filter.Url);
 
-                var builder = doc.DocumentNode.SelectNodes("//div[@class='col_2']/ul[@class='list']/li");
-                if (builder != null)
+                var adNodes = doc.DocumentNode.SelectNodes("//div[@class='col_2']/ul[@class='list']/li");
+                if (adNodes != null)
                 {
                     List<AdStructure> adList = new List<AdStructure>();
                     int index = 0;
                     int skip = 0;
                     String tmp_lastId = string.Empty;
-                    foreach (HtmlNode newNode in builder)
+                    foreach (HtmlNode newNode in adNodes)
                     {
                         if (newNode.Attributes["id"] == null || newNode.Attributes["id"].Value == null)
                         {
                             ++skip;
-                            if (index + skip == builder.Count)
+                            if (index + skip == adNodes.Count)
                             {
                                 lastId = tmp_lastId;
                             }
@@ -1707,7 +1707,7 @@ namespace AdsHelper
                         }
                         else {
                             ++skip;
-                            if (index + skip == builder.Count)
+                            if (index + skip == adNodes.Count)
                             {
                                 lastId = tmp_lastId;
                             }
@@ -1803,7 +1803,7 @@ namespace AdsHelper
                         }
                         adList.Add(ad);
                         index += 1;
-                        if (index + skip == builder.Count)
+                        if (index + skip == adNodes.Count)
                         {
                             lastId = tmp_lastId;
                         }
@@ -1825,8 +1825,8 @@ namespace AdsHelper
             {
                 doc = web.Load(filter.Url);
 
-                var builder = doc.DocumentNode.SelectNodes("//table[@class='lijst occasion zebra']//tr[@class='item']");
-                if (builder == null)
+                var adNodes = doc.DocumentNode.SelectNodes("//table[@class='lijst occasion zebra']//tr[@class='item']");
+                if (adNodes == null)
                 {
                     ErrorOccured?.Invoke(this, new Exception("Nepavyko surasti skelbimų sarašo [" + filter.Portal.DisplayName + "]. Praneškite apie klaidą"));
                     break;
@@ -1835,7 +1835,7 @@ namespace AdsHelper
                 int index = 0;
                 int skip = 0;
                 String tmp_lastId = string.Empty;
-                foreach (HtmlNode newNode in builder)
+                foreach (HtmlNode newNode in adNodes)
                 {
                     AdStructure ad = null;
                     //<a href="/auto/costum_1/7236784-0-seat_ibiza/" style="font-size: 120%">
@@ -1851,7 +1851,7 @@ namespace AdsHelper
                             ad.Title = aElement.InnerText;
                         } else {
                             ++skip;
-                            if (index + skip == builder.Count)
+                            if (index + skip == adNodes.Count)
                             {
                                 lastId = tmp_lastId;
                             }
@@ -1861,7 +1861,7 @@ namespace AdsHelper
                     else
                     {
                         ++skip;
-                        if (index + skip == builder.Count)
+                        if (index + skip == adNodes.Count)
                         {
                             lastId = tmp_lastId;
                         }
@@ -1912,7 +1912,7 @@ namespace AdsHelper
                     }
                     adList.Add(ad);
                     index += 1;
-                    if (index + skip == builder.Count)
+                    if (index + skip == adNodes.Count)
                     {
                         lastId = tmp_lastId;
                     }
@@ -1931,8 +1931,8 @@ namespace AdsHelper
             while (true)
             {
                 doc = web.Load(filter.Url);
-                var builder = doc.DocumentNode.SelectNodes("//div[@class='occasion_block']");
-                if (builder == null)
+                var adNodes = doc.DocumentNode.SelectNodes("//div[@class='occasion_block']");
+                if (adNodes == null)
                 {
                     ErrorOccured?.Invoke(this, new Exception("Nepavyko surasti skelbimų sarašo [" + filter.Portal.DisplayName + "]. Praneškite apie klaidą"));
                     break;
@@ -1941,13 +1941,13 @@ namespace AdsHelper
                 int index = 0;
                 int skip = 0;
                 String tmp_lastId = string.Empty;
-                foreach (HtmlNode newNode in builder)
+                foreach (HtmlNode newNode in adNodes)
                 {
                     AdStructure ad = null;
                     if (newNode.Attributes["id"] == null || newNode.Attributes["id"].Value == null)
                     {
                         ++skip;
-                        if (index + skip == builder.Count)
+                        if (index + skip == adNodes.Count)
                         {
                             lastId = tmp_lastId;
                         }
@@ -1962,7 +1962,7 @@ namespace AdsHelper
                     else
                     {
                         ++skip;
-                        if (index + skip == builder.Count)
+                        if (index + skip == adNodes.Count)
                         {
                             lastId = tmp_lastId;
                         }
@@ -2029,7 +2029,7 @@ namespace AdsHelper
                     }
                     adList.Add(ad);
                     index += 1;
-                    if (index + skip == builder.Count)
+                    if (index + skip == adNodes.Count)
                     {
                         lastId = tmp_lastId;
                     }
@@ -2052,20 +2052,20 @@ namespace AdsHelper
             while (true)
             {
                 doc = web.Load(filter.Url);
-                var builder = doc.DocumentNode.SelectNodes("//div[@class='main_a_c_b']");
+                var adNodes = doc.DocumentNode.SelectNodes("//div[@class='main_a_c_b']");
                 List<AdStructure> adList = new List<AdStructure>();
                 int index = 0;
                 int skip = 0;
                 string tmp_lastId = string.Empty;
-                if (builder != null)
+                if (adNodes != null)
                 {
-                    foreach (HtmlNode newNode in builder)
+                    foreach (HtmlNode newNode in adNodes)
                     {
                         HtmlNode aElement = newNode.SelectSingleNode(".//div[@class='title']/a");
                         if (aElement == null)
                         {
                             ++skip;
-                            if (index + skip == builder.Count)
+                            if (index + skip == adNodes.Count)
                             {
                                 lastId = tmp_lastId;
                             }
@@ -2083,7 +2083,7 @@ namespace AdsHelper
                         else
                         {
                             ++skip;
-                            if (index + skip == builder.Count)
+                            if (index + skip == adNodes.Count)
                             {
                                 lastId = tmp_lastId;
                             }
@@ -2155,7 +2155,7 @@ namespace AdsHelper
                         }
                         adList.Add(ad);
                         index += 1;
-                        if (index + skip == builder.Count)
+                        if (index + skip == adNodes.Count)
                         {
                             lastId = tmp_lastId;
                         }
@@ -2180,16 +2180,16 @@ namespace AdsHelper
             while (true)
             {
                 doc = web.Load(filter.Url);
-                var builder = doc.DocumentNode.SelectNodes("//a[@class='item-link']");
+                var adNodes = doc.DocumentNode.SelectNodes("//a[@class='item-link']");
                 List<AdStructure> adList = new List<AdStructure>();
                 int index = 0;
                 string tmp_lastId = string.Empty;
-                if (builder == null)
+                if (adNodes == null)
                 {
                     ErrorOccured?.Invoke(this, new Exception("Nepavyko surasti skelbimų sarašo [" + filter.Portal.DisplayName + "]. Praneškite apie klaidą"));
                     return;
                 }
-                foreach (HtmlNode newNode in builder)
+                foreach (HtmlNode newNode in adNodes)
                 {
                     AdStructure ad = null;
                     string adUrl = filter.Portal.BaseUrl + newNode.Attributes["href"].Value;
@@ -2293,7 +2293,7 @@ namespace AdsHelper
                         }
                         adList.Add(ad);
                         index += 1;
-                        if (index == builder.Count)
+                        if (index == adNodes.Count)
                         {
                             lastId = tmp_lastId;
                         }
@@ -2318,24 +2318,24 @@ namespace AdsHelper
             while (true)
             {
                 doc = web.Load(filter.Url);
-                var builder = doc.DocumentNode.SelectNodes("//div[contains(@class,'auto-list')]/a");
+                var adNodes = doc.DocumentNode.SelectNodes("//div[contains(@class,'auto-list')]/a");
                 List<AdStructure> adList = new List<AdStructure>();
                 int index = 0;
                 int skip = 0;
                 String tmp_lastId = string.Empty;
-                if (builder == null)
+                if (adNodes == null)
                 {
                     ErrorOccured?.Invoke(this, new Exception("Nepavyko surasti skelbimų sarašo [" + filter.Portal.DisplayName + "]. Praneškite apie klaidą"));
                     return;
                 }
-                foreach (HtmlNode newNode in builder)
+                foreach (HtmlNode newNode in adNodes)
                 {
                     string adUrl = string.Empty;
                     string idStr = string.Empty;
                     HtmlNode nodeTitle = newNode;
                     if(nodeTitle == null) {
                         ++skip;
-                        if (index + skip == builder.Count)
+                        if (index + skip == adNodes.Count)
                         {
                             lastId = tmp_lastId;
                         }
@@ -2475,7 +2475,7 @@ namespace AdsHelper
                     }
                     adList.Add(ad);
                     index += 1;
-                    if (index + skip == builder.Count)
+                    if (index + skip == adNodes.Count)
                     {
                         lastId = tmp_lastId;
                     }
@@ -2498,11 +2498,11 @@ namespace AdsHelper
             while (true)
             {
                 doc = web.Load(filter.Url);
-                var builder = doc.DocumentNode.SelectNodes("//ul/li[@class='simpleAds']");
+                var adNodes = doc.DocumentNode.SelectNodes("//ul/li[@class='simpleAds']");
                 List<AdStructure> adList = new List<AdStructure>();
                 int index = 0;
                 string tmp_lastId = string.Empty;
-                foreach (HtmlNode newNode in builder ?? Enumerable.Empty<HtmlNode>())
+                foreach (HtmlNode newNode in adNodes ?? Enumerable.Empty<HtmlNode>())
                 {
                     if (newNode.Attributes["id"] != null && newNode.Attributes["id"].Value != null)
                     {
@@ -2601,7 +2601,7 @@ namespace AdsHelper
 
                         adList.Add(ad);
                         index += 1;
-                        if (index == builder.Count)
+                        if (index == adNodes.Count)
                         {
                             lastId = tmp_lastId;
                         }
